@@ -344,8 +344,8 @@ namespace PWPROJECT3
         }
 
         /// <summary>
-        /// Only the window load handler is detached here; the new project handler stays subscribed
-        /// to the kernel's action object.
+        /// The window load and new project handlers are detached here, so the host stops calling
+        /// an unloaded add-in.
         /// </summary>
         private void ActionUnload(object state)
         {
@@ -363,6 +363,7 @@ namespace PWPROJECT3
                         // Any failure while detaching is ignored so that unloading still clears
                         // the references.
                         this.m_PWPOUiKernel.WindowLoadEvent -= new EventHandler<QuaneVelEventWindowArgs>(this.UiKernel_WindowLoadEvent);
+                        this.m_PWBO.Action.NewProjectEvent -= new EventHandler<QuaneVelEventActionProjectArgs>(this.Action_NewProjectEvent);
                     }
                     catch
                     {

@@ -506,6 +506,19 @@ namespace PWPROJECT3
 					case "ColWidth":
 						this.SetGridLayout(items[1]);
 						break;
+					case "COLLAPSED":
+						if (!this.m_TableView)
+						{
+							for (int i = 1; i < this.gridData.Rows.Count; i++)
+							{
+								string pid = this.gridData[i, CCOL_NODEID] as string;
+								if (!string.IsNullOrEmpty(pid) && (";" + items[1]).Contains(";" + pid + ";"))
+								{
+									this.gridData.Rows[i].Node.Expanded = false;
+								}
+							}
+						}
+						break;
 				}
 			}
 		}
@@ -539,14 +552,6 @@ namespace PWPROJECT3
 					catch
 					{
 						wid = "";
-					}
-
-					if (wid != "")
-					{
-						// The width is applied to column position i before the named column is
-						// looked up. A later entry naming a different column overwrites it again
-						// in the move below.
-						this.gridData.Cols[i].Width = num;
 					}
 				}
 
@@ -1239,7 +1244,13 @@ namespace PWPROJECT3
 				if (!this.m_TableView)
 				{
 					Node pnode = this.gridData.Rows[row].Node;
-					Node parnode = this.gridData.Rows[row - 1].Node;
+					int parrow = row - 1;
+
+					while (parrow > 1 && this.gridData.Rows[parrow].Node.Level >= pnode.Level)
+					{
+						parrow--;
+					}
+					Node parnode = this.gridData.Rows[parrow].Node;
 
 					// When a node becomes visible, its existing child rows are moved under its new
 					// row, then both levels are re-sorted. Plugin nodes do not re-sort their
@@ -1271,14 +1282,14 @@ namespace PWPROJECT3
 				{
 					if ((string) this.gridData[i, CCOL_NODEID] == id)
 					{
-						// Hiding a node lifts its direct children one level, so they move up to
-						// the hidden node's parent. The scan stops at the first row that is not a
-						// direct child.
+						// Hiding a node lifts its whole subtree one level, so its children move up
+						// to the hidden node's parent. The scan stops at the first row that is not
+						// in the subtree.
 						int level = this.gridData.Rows[i].Node.Level + 1;
 
 						for (int j = i + 1; j < this.gridData.Rows.Count; j++)
 						{
-							if (level != this.gridData.Rows[j].Node.Level)
+							if (this.gridData.Rows[j].Node.Level < level)
 							{
 								break;
 							}
@@ -1527,9 +1538,9 @@ namespace PWPROJECT3
 			this.m_TableViewStr = this.m_Language.GetString("TableView", "&Tableview");
 			this.m_TreeViewStr = this.m_Language.GetString("TreeView", "&Treeview");
 
-			// Row 1 is the host PC root in tree view; the root label is updated for the new
+			// Row 1 is the host PC root in tree view only; the root label is updated for the new
 			// language.
-			if (this.gridData.Rows.Count > 1)
+			if (!this.m_TableView && this.gridData.Rows.Count > 1)
 			{
 				this.gridData[1, CCOL_TAG] = this.m_HostPcStr;
 			}
@@ -1789,23 +1800,24 @@ namespace PWPROJECT3
 
 			if (!this.IsDisposed)
 			{
-				if (this.m_TransactionCount <= 0)
+				IQuaneVelProjectNode pnode = e.ProjectNode;
+
+				if (pnode != null)
 				{
-					IQuaneVelProjectNode pnode = e.ProjectNode;
+					// Handlers are detached even inside a transaction so removed nodes stop
+					// calling back. Only the row removal waits for the refill; hidden nodes have
+					// no row to remove.
+					pnode.IconEvent -= this.ProjectNode_IconEvent;
+					pnode.VisibleEvent -= this.ProjectNode_VisibleEvent;
+					pnode.CaptionEvent -= this.ProjectNode_CaptionEvent;
+					pnode.OnlineStateEvent -= this.ProjectNode_OnlineStateEvent;
+					pnode.ChangeStateEvent -= this.ProjectNode_ChangeStateEvent;
+					pnode.DeviceChangeStateEvent -= this.ProjectNode_DeviceChangeStateEvent;
+					pnode.AddressEvent -= this.ProjectNode_AddressEvent;
+					pnode.TagnameEvent -= this.ProjectNode_TagnameEvent;
 
-					if (pnode != null)
+					if (this.m_TransactionCount <= 0)
 					{
-						// Handlers are detached even inside a transaction so removed nodes stop
-						// calling back. Hidden nodes have no row to remove.
-						pnode.IconEvent -= this.ProjectNode_IconEvent;
-						pnode.VisibleEvent -= this.ProjectNode_VisibleEvent;
-						pnode.CaptionEvent -= this.ProjectNode_CaptionEvent;
-						pnode.OnlineStateEvent -= this.ProjectNode_OnlineStateEvent;
-						pnode.ChangeStateEvent -= this.ProjectNode_ChangeStateEvent;
-						pnode.DeviceChangeStateEvent -= this.ProjectNode_DeviceChangeStateEvent;
-						pnode.AddressEvent -= this.ProjectNode_AddressEvent;
-						pnode.TagnameEvent -= this.ProjectNode_TagnameEvent;
-
 						if (pnode.Visible)
 						{
 							if (this.InvokeRequired)
