@@ -6,11 +6,8 @@
 namespace PWHost
 {
     using PWID.Enumerations;
-    using PWID.EventArgs;
-    using PWID.Interfaces;
     using System;
     using System.Collections.Generic;
-    using System.Collections.ObjectModel;
     using System.Globalization;
     using System.Linq;
     using System.Text;
