@@ -3,7 +3,6 @@ using PWID.Enumerations;
 using PWID.EventArgs;
 using PWID.Interfaces;
 using PWUtil5;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -29,9 +28,7 @@ namespace PWPROJECT3.Tests
         [Fact]
         public void SetLanguageReadsTheNameFromTheLanguageFile() => Ui.Run(() =>
         {
-            string file = Path.Combine(Path.GetTempPath(), "PWPROJECT3LNG.1031.lng");
-            File.WriteAllText(file, "[clsAddin]\nclsAddin=Projektansicht\n");
-            try
+            Harness.WithLanguage("[clsAddin]\nclsAddin=Projektansicht\n", () =>
             {
                 using (Harness h = new Harness(open: false))
                 {
@@ -40,11 +37,7 @@ namespace PWPROJECT3.Tests
                     Assert.Equal("Projektansicht", h.Addin.Name);
                     Assert.Equal(1031, h.Addin.Language);
                 }
-            }
-            finally
-            {
-                File.Delete(file);
-            }
+            });
         });
 
         [Fact]
@@ -130,9 +123,7 @@ namespace PWPROJECT3.Tests
         [Fact]
         public void MessagesComeFromTheLanguageFileWithEnglishFallbacks() => Ui.Run(() =>
         {
-            string file = Path.Combine(Path.GetTempPath(), "PWPROJECT3LNG.1031.lng");
-            File.WriteAllText(file, "[Errors]\n501=Knoten <%s> entfernen?\\nSicher?\n");
-            try
+            Harness.WithLanguage("[Errors]\n501=Knoten <%s> entfernen?\\nSicher?\n", () =>
             {
                 using (Harness h = new Harness(open: false))
                 {
@@ -144,11 +135,7 @@ namespace PWPROJECT3.Tests
                     Assert.Equal(QuaneVelEnumMessageReturn.Yes, modMessage.ShowMessage(lng, h.Kernel.UserInterface, 501, QuaneVelEnumMessageTypes.YesNo, "PT1"));
                     Assert.Equal("Knoten <PT1> entfernen?" + System.Environment.NewLine + "Sicher?", h.Messages.Single());
                 }
-            }
-            finally
-            {
-                File.Delete(file);
-            }
+            });
         });
     }
 }

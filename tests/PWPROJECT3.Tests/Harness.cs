@@ -120,6 +120,21 @@ namespace PWPROJECT3.Tests
             }
         }
 
+        // The tests' language is 1031; its file lies in the temporary folder, the host's language path here.
+        public static void WithLanguage(string text, Action test)
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "PWPROJECT3LNG.1031.lng");
+            System.IO.File.WriteAllText(file, text);
+            try
+            {
+                test();
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
         public static void ClearRegistry()
         {
             Registry.CurrentUser.DeleteSubKeyTree(UserKey, false);

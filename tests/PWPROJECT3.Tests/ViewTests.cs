@@ -4,7 +4,6 @@ using PWHost;
 using PWID.Enumerations;
 using System;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -351,9 +350,7 @@ namespace PWPROJECT3.Tests
         [Fact]
         public void TheViewTakesItsTextsFromTheLanguageFile() => Ui.Run(() =>
         {
-            string file = Path.Combine(Path.GetTempPath(), "PWPROJECT3LNG.1031.lng");
-            File.WriteAllText(file, "[ctrlProjectView]\nHostPc=RECHNER\ngridData0=Kennung\nHeaderTooltip0=Geraetekennung\nTableView=&Tabelle\n");
-            try
+            Harness.WithLanguage("[ctrlProjectView]\nHostPc=RECHNER\ngridData0=Kennung\nHeaderTooltip0=Geraetekennung\nTableView=&Tabelle\n", () =>
             {
                 using (Harness h = new Harness())
                 {
@@ -366,11 +363,7 @@ namespace PWPROJECT3.Tests
                     ((PWID.Interfaces.IQuaneVelControl) h.View).SetLanguage(1031);
                     Assert.Equal("COM1", h.Grid[1, "TAG"]);
                 }
-            }
-            finally
-            {
-                File.Delete(file);
-            }
+            });
         });
 
         [Fact]
