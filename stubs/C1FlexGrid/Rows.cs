@@ -48,11 +48,6 @@ namespace C1.Win.C1FlexGrid
             set { m_IsNode = value; Grid.Dirty(); }
         }
 
-        public bool Visible
-        {
-            get { Grid.Sync(); return m_Vis; }
-        }
-
         public bool Selected
         {
             get { return Grid.CurrentRow == this; }
