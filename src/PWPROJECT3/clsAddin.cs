@@ -29,8 +29,8 @@ namespace PWPROJECT3
         /// </summary>
         internal void SetProfileInfoInterface(ctrlProjectView projectview)
         {
-            // The lock only guards this swap; ActionGetInformation reads m_ProjectView through a
-            // local copy without taking the lock.
+            // ActionGetInformation takes the same lock, so it never reads a view that is going
+            // away nor overwrites the layout captured here.
             lock (this.m_LockObject)
             {
                 if ((this.m_ProjectView != null) && (projectview == null))
@@ -152,12 +152,15 @@ namespace PWPROJECT3
             string str = "";
             try
             {
-                ctrlProjectView prj = this.m_ProjectView;
-                if (prj != null)
+                lock (this.m_LockObject)
                 {
-                    this.m_ProfileInfoDataStream = prj.GetProfileInformation();
+                    ctrlProjectView prj = this.m_ProjectView;
+                    if (prj != null)
+                    {
+                        this.m_ProfileInfoDataStream = prj.GetProfileInformation();
+                    }
+                    str = this.m_ProfileInfoDataStream;
                 }
-                str = this.m_ProfileInfoDataStream;
             }
             catch (Exception exception2)
             {

@@ -228,19 +228,19 @@ namespace PWPROJECT3
 					clsRegistry.SetRegValue(Registry.CurrentUser, @"Software\QuaneVel\QuaneVel 4.0\Settings",
 						"{5BF9A816-4768-474f-98AB-4A82DEDAFE7B}", "ColSort", prffrm);
 				}
-				if (this.components != null)
-				{
-					this.components.Dispose();
-				}
-				if (this.m_EditTimer != null)
-				{
-					this.m_EditTimer.Dispose();
-				}
-				this.m_Language = null;
-				this.m_EditTimer = null;
-
-				base.Dispose(disposing);
 			}
+			if (this.components != null)
+			{
+				this.components.Dispose();
+			}
+			if (this.m_EditTimer != null)
+			{
+				this.m_EditTimer.Dispose();
+			}
+			this.m_Language = null;
+			this.m_EditTimer = null;
+
+			base.Dispose(disposing);
 		}
 
 		private void InitializeComponent()
@@ -2480,7 +2480,7 @@ namespace PWPROJECT3
 							}
 							break;
 						case Keys.F2:
-							if (this.gridData.Row > 0 && this.gridData.Rows[this.gridData.Row].AllowEditing &&
+							if (this.m_UserFlags[2] && this.gridData.Row > 0 && this.gridData.Rows[this.gridData.Row].AllowEditing &&
 								this.gridData.Cols[this.gridData.ColSel].Name == CCOL_TAG && this.txtEditor.Visible == false)
 							{
 								this.gridData.StartEditing();

@@ -197,6 +197,14 @@ namespace PWPROJECT3.Tests
                 Assert.Equal("PT7", h.Node("N4").Tagname);
                 Assert.Equal("PT7", h.Grid[h.Row("PT7"), "TAG"]);
             }
+            using (Harness h = new Harness(open: false))
+            {
+                h.Kernel.UserRole = QuaneVelEnumPluginUserLevel.NormalUser;
+                h.Open();
+                h.Click(h.Row("PT1"), "TAG");
+                h.Key(Keys.F2);
+                Assert.False(h.Grid.Editor != null && h.Grid.Editor.Visible);
+            }
         });
 
         [Fact]
