@@ -18,11 +18,11 @@ namespace PWCommon
             str = mlanuguage.GetString("Errors", id.ToString(), "");
             if (str == "")
             {
-                if (id == 0x1f5)
+                if (id == MSG_REMOVE_NODE)
                 {
                     str = "Remove node <%s>?";
                 }
-                else if (id == 0x1f6)
+                else if (id == MSG_DELETE_NOT_POSSIBLE_CONNECT)
                 {
                     str = "It is not possible to remove devices from project, while a connection with device is open.";
                 }
@@ -49,8 +49,7 @@ namespace PWCommon
         }
 
         /// <summary>
-        /// These ids are the keys used in the "Errors" section of the language file and must match
-        /// the fallbacks in GetMessage.
+        /// These ids are the keys used in the "Errors" section of the language file.
         /// </summary>
         public const int MSG_REMOVE_NODE = 0x1f5;
         public const int MSG_DELETE_NOT_POSSIBLE_CONNECT = 0x1f6;

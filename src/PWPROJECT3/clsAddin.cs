@@ -80,8 +80,7 @@ namespace PWPROJECT3
         {
             get
             {
-                // Must stay equal to Consts.CCLASSID_ADDIN.
-                return "{5BF9A816-4768-474f-98AB-4A82DEDAFE7B}";
+                return Consts.CCLASSID_ADDIN;
             }
         }
 

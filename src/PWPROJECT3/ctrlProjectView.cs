@@ -222,11 +222,11 @@ namespace PWPROJECT3
 						         this.gridData.Cols[i].Width.ToString() + "|" +
 						         (this.gridData.Cols[i].Visible ? "1" : "0") + "|";
 					}
-					clsRegistry.SetRegValue(Registry.CurrentUser, @"Software\QuaneVel\QuaneVel 4.0\Settings",
-						"{5BF9A816-4768-474f-98AB-4A82DEDAFE7B}", "ColWidth", prffrm);
+					clsRegistry.SetRegValue(Registry.CurrentUser, Consts.CREGPATH_CURRENTUSER,
+						Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLWIDTH, prffrm);
 					prffrm = this.m_SortColumnName + ";" + ((int)this.m_SortOrder).ToString();
-					clsRegistry.SetRegValue(Registry.CurrentUser, @"Software\QuaneVel\QuaneVel 4.0\Settings",
-						"{5BF9A816-4768-474f-98AB-4A82DEDAFE7B}", "ColSort", prffrm);
+					clsRegistry.SetRegValue(Registry.CurrentUser, Consts.CREGPATH_CURRENTUSER,
+						Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLSORT, prffrm);
 				}
 			}
 			if (this.components != null)
@@ -708,7 +708,7 @@ namespace PWPROJECT3
 
 					if (verbose)
 					{
-						res = modMessage.ShowMessage(this.m_Source.MainLanguage, this.m_Source.PWPOUiKernel, 501,
+						res = modMessage.ShowMessage(this.m_Source.MainLanguage, this.m_Source.PWPOUiKernel, modMessage.MSG_REMOVE_NODE,
 							QuaneVelEnumMessageTypes.YesNo | QuaneVelEnumMessageTypes.Question, pnode.Caption);
 					}
 					if (res == QuaneVelEnumMessageReturn.Yes)
@@ -718,7 +718,7 @@ namespace PWPROJECT3
 						if (pnode.OnlineState == QuaneVelEnumNodeOnlineState.CONNECTED ||
 						    pnode.OnlineState == QuaneVelEnumNodeOnlineState.CONNECTED_ONLINE)
 						{
-							modMessage.ShowMessage(this.m_Source.MainLanguage, this.m_Source.PWPOUiKernel, 502, QuaneVelEnumMessageTypes.Stop, "");
+							modMessage.ShowMessage(this.m_Source.MainLanguage, this.m_Source.PWPOUiKernel, modMessage.MSG_DELETE_NOT_POSSIBLE_CONNECT, QuaneVelEnumMessageTypes.Stop, "");
 							return;
 						}
 
@@ -1617,7 +1617,7 @@ namespace PWPROJECT3
 		{
 			get
 			{
-				return "{938C697A-8182-452e-9B52-FCC9D404F7F1}";
+				return Consts.CCLASSID_CTRL_PROJECTVIEW;
 			}
 		}
 		#endregion
@@ -1671,8 +1671,8 @@ namespace PWPROJECT3
 					this.m_ColName[i] = this.gridData.Cols[i].Name;
 				}
 
-				string prffrm = (string)clsRegistry.GetRegValue(Registry.CurrentUser, @"Software\QuaneVel\QuaneVel 4.0\Settings",
-					"{5BF9A816-4768-474f-98AB-4A82DEDAFE7B}", "ColWidth", "");
+				string prffrm = (string)clsRegistry.GetRegValue(Registry.CurrentUser, Consts.CREGPATH_CURRENTUSER,
+					Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLWIDTH, "");
 
 				// A user layout whose first column is not TAG is dropped in favour of the
 				// machine-wide default. TAG must stay at position 0 because the tree is drawn in
@@ -1689,18 +1689,18 @@ namespace PWPROJECT3
 				}
 				if (prffrm == "")
 				{
-					prffrm = (string)clsRegistry.GetRegValue(Registry.LocalMachine, @"Software\QuaneVel\QuaneVel 4.0\PWADDIN", 
-						"{5BF9A816-4768-474f-98AB-4A82DEDAFE7B}", "ColWidth", "");
+					prffrm = (string)clsRegistry.GetRegValue(Registry.LocalMachine, Consts.CREGPATH_HKEYLOCALMACHINE, 
+						Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLWIDTH, "");
 				}
 
 				this.SetGridLayout(prffrm);
 
-				prffrm = (string)clsRegistry.GetRegValue(Registry.CurrentUser, @"Software\QuaneVel\QuaneVel 4.0\Settings",
-					"{5BF9A816-4768-474f-98AB-4A82DEDAFE7B}", "ColSort", "");
+				prffrm = (string)clsRegistry.GetRegValue(Registry.CurrentUser, Consts.CREGPATH_CURRENTUSER,
+					Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLSORT, "");
 				if (prffrm == "")
 				{
-					prffrm = (string)clsRegistry.GetRegValue(Registry.LocalMachine, @"Software\QuaneVel\QuaneVel 4.0\PWADDIN",
-					 	"{5BF9A816-4768-474f-98AB-4A82DEDAFE7B}", "ColSort", "");
+					prffrm = (string)clsRegistry.GetRegValue(Registry.LocalMachine, Consts.CREGPATH_HKEYLOCALMACHINE,
+					 	Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLSORT, "");
 				}
 				if (prffrm != "")
 				{
