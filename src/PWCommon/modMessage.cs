@@ -12,10 +12,10 @@ namespace PWCommon
         /// lookup falls back to built-in English text for the two known ids, and any other id
         /// yields "Unknown message id N", so the result is never empty.
         /// </summary>
-        public static string GetMessage(clsLanguage mlanuguage, int id)
+        public static string GetMessage(clsLanguage mlanguage, int id)
         {
             string str = "";
-            str = mlanuguage.GetString("Errors", id.ToString(), "");
+            str = mlanguage.GetString("Errors", id.ToString(), "");
             if (str == "")
             {
                 if (id == MSG_REMOVE_NODE)

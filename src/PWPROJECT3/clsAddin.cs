@@ -182,24 +182,24 @@ namespace PWPROJECT3
             ActionParameterResult2<QuaneVelEnumUserinterfaceType, string> parameter = (ActionParameterResult2<QuaneVelEnumUserinterfaceType, string>) state;
             AsyncResult<QuaneVelUserInterfaceInformation> asyncResult = (AsyncResult<QuaneVelUserInterfaceInformation>) parameter.AsyncResult;
             Exception exception = null;
-            QuaneVelUserInterfaceInformation exception2 = null;
+            QuaneVelUserInterfaceInformation info = null;
             try
             {
                 // Other interface types leave the result null.
                 switch (parameter.Result1)
                 {
                     case QuaneVelEnumUserinterfaceType.enmUserinterfaceType_Window:
-                        exception2 = new QuaneVelUserInterfaceInformation();
+                        info = new QuaneVelUserInterfaceInformation();
                         break;
 
                     case QuaneVelEnumUserinterfaceType.enmUserinterfaceType_InsertWnd:
-                        exception2 = new QuaneVelUserInterfaceInformation("ctrlProjectView");
+                        info = new QuaneVelUserInterfaceInformation("ctrlProjectView");
                         break;
                 }
             }
-            catch (Exception exception3)
+            catch (Exception exception2)
             {
-                exception = exception3;
+                exception = exception2;
             }
             if (exception != null)
             {
@@ -207,7 +207,7 @@ namespace PWPROJECT3
             }
             else
             {
-                asyncResult.SetAsCompleted(exception2, false);
+                asyncResult.SetAsCompleted(info, false);
             }
             PWDebug.TraceOut(null);
         }
@@ -316,7 +316,7 @@ namespace PWPROJECT3
             PWDebug.TraceIn();
             ActionParameterResult2<QuaneVelEnumUserinterfaceType, string> parameter = (ActionParameterResult2<QuaneVelEnumUserinterfaceType, string>) state;
             AsyncResult<string> asyncResult = (AsyncResult<string>) parameter.AsyncResult;
-            QuaneVelEnumUserinterfaceType result = parameter.Result1;
+            QuaneVelEnumUserinterfaceType typ = parameter.Result1;
             string str2 = parameter.Result2;
             Exception exception = null;
             string str = "";
@@ -324,7 +324,7 @@ namespace PWPROJECT3
             {
                 // Only the window type opens anything; every other type completes with an empty
                 // id.
-                if (result == QuaneVelEnumUserinterfaceType.enmUserinterfaceType_Window)
+                if (typ == QuaneVelEnumUserinterfaceType.enmUserinterfaceType_Window)
                 {
                     str = clsGuid.GetGuid(false);
                     this.m_PWPOUiKernel.BeginShowModalWindow(str, this.m_PWPOUiKernel, QuaneVelEnumUserinterfaceType.enmUserinterfaceType_Window, "", null, null, null);

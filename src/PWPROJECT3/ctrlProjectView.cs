@@ -215,18 +215,18 @@ namespace PWPROJECT3
 					}
 					// Layout is written in the same name|width|visible| form that SetGridLayout
 					// reads back, followed by the sort as name;order.
-					string prffrm = "";
+					string regvalue = "";
 					for (int i = 0; i < this.gridData.Cols.Count; i++)
 					{
-						prffrm = prffrm + this.gridData.Cols[i].Name + "|" +
+						regvalue = regvalue + this.gridData.Cols[i].Name + "|" +
 						         this.gridData.Cols[i].Width.ToString() + "|" +
 						         (this.gridData.Cols[i].Visible ? "1" : "0") + "|";
 					}
 					clsRegistry.SetRegValue(Registry.CurrentUser, Consts.CREGPATH_CURRENTUSER,
-						Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLWIDTH, prffrm);
-					prffrm = this.m_SortColumnName + ";" + ((int)this.m_SortOrder).ToString();
+						Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLWIDTH, regvalue);
+					regvalue = this.m_SortColumnName + ";" + ((int)this.m_SortOrder).ToString();
 					clsRegistry.SetRegValue(Registry.CurrentUser, Consts.CREGPATH_CURRENTUSER,
-						Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLSORT, prffrm);
+						Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLSORT, regvalue);
 				}
 			}
 			if (this.components != null)
@@ -416,22 +416,22 @@ namespace PWPROJECT3
 
 				foreach (string str in strs)
 				{
-					string[] prffrm = str.Split('=');
+					string[] pair = str.Split('=');
 
-					if (prffrm.Length > 1)
+					if (pair.Length > 1)
 					{
-						string cod = prffrm[0];
+						string key = pair[0];
 
 						// COLLAPSED is held back until after FillProjectview because it needs the
 						// rows to exist. The other keys (view mode, sort, widths) are applied
 						// first so the fill already uses them.
-						if (cod == "COLLAPSED")
+						if (key == "COLLAPSED")
 						{
-							sett = prffrm;
+							sett = pair;
 						}
 						else
 						{
-							this.SetProfileInformation(prffrm, false);
+							this.SetProfileInformation(pair, false);
 						}
 					}
 				}
@@ -528,9 +528,9 @@ namespace PWPROJECT3
 			string wid;
 			int num = 0;
 			string enbl = "";
-			bool bl = false;
+			bool visible = false;
 			Column col = null;
-			string prffrm = "";
+			string found = "";
 
 			// Each entry is three fields, name|width|visible. The column named in an entry is
 			// moved to position i, so the saved order is restored. Parsing stops at the first
@@ -539,9 +539,9 @@ namespace PWPROJECT3
 			for (i = 0; data != "";)
 			{
 				col = null;
-				string cod = clsStringUtil.NextString(ref data, "|", ref prffrm, true);
-				wid = clsStringUtil.NextString(ref data, "|", ref prffrm, true);
-				enbl = clsStringUtil.NextString(ref data, "|", ref prffrm, true);
+				string colname = clsStringUtil.NextString(ref data, "|", ref found, true);
+				wid = clsStringUtil.NextString(ref data, "|", ref found, true);
+				enbl = clsStringUtil.NextString(ref data, "|", ref found, true);
 
 				if (wid != "")
 				{
@@ -557,25 +557,25 @@ namespace PWPROJECT3
 
 				if (wid != "")
 				{
-					if (this.gridData.Cols.IndexOf(cod) < 0)
+					if (this.gridData.Cols.IndexOf(colname) < 0)
 					{
 						wid = "";
 					}
 					else
 					{
-						col = this.gridData.Cols[cod];
+						col = this.gridData.Cols[colname];
 					}
 				}
 
 				if (enbl == "1")
 				{
-					bl = true;
+					visible = true;
 				}
 				else
 				{
 					if (enbl == "0")
 					{
-						bl = false;
+						visible = false;
 					}
 					else
 					{
@@ -587,7 +587,7 @@ namespace PWPROJECT3
 				{
 					col.Move(i);
 					col.Width = num;
-					col.Visible = bl;
+					col.Visible = visible;
 					i++;
 					if (i >= this.gridData.Cols.Count)
 					{
@@ -1564,34 +1564,34 @@ namespace PWPROJECT3
 
 		internal string GetProfileInformation()
 		{
-			StringBuilder prffrm = new StringBuilder();
+			StringBuilder profile = new StringBuilder();
 
 			PWDebug.TraceIn();
 
-			prffrm.Append("VIEWMODE=");
-			prffrm.Append((this.m_TableView ? "TABLEVIEW" : "TREEVIEW"));
-			prffrm.Append("\n");
-			prffrm.Append("ColSort");
-			prffrm.Append("=");
-			prffrm.Append(this.m_SortColumnName);
-			prffrm.Append(";");
-			prffrm.Append(((int)this.m_SortOrder).ToString());
-			prffrm.Append("\n");
-			prffrm.Append("ColWidth");
-			prffrm.Append("=");
+			profile.Append("VIEWMODE=");
+			profile.Append((this.m_TableView ? "TABLEVIEW" : "TREEVIEW"));
+			profile.Append("\n");
+			profile.Append("ColSort");
+			profile.Append("=");
+			profile.Append(this.m_SortColumnName);
+			profile.Append(";");
+			profile.Append(((int)this.m_SortOrder).ToString());
+			profile.Append("\n");
+			profile.Append("ColWidth");
+			profile.Append("=");
 			for (int i = 0; i < this.gridData.Cols.Count; i++)
 			{
-				prffrm.Append(this.gridData.Cols[i].Name);
-				prffrm.Append("|");
-				prffrm.Append(this.gridData.Cols[i].Width.ToString());
-				prffrm.Append("|");
-				prffrm.Append((this.gridData.Cols[i].Visible ? "1" : "0"));
-				prffrm.Append("|");
+				profile.Append(this.gridData.Cols[i].Name);
+				profile.Append("|");
+				profile.Append(this.gridData.Cols[i].Width.ToString());
+				profile.Append("|");
+				profile.Append((this.gridData.Cols[i].Visible ? "1" : "0"));
+				profile.Append("|");
 			}
-			prffrm.Append("\n");
+			profile.Append("\n");
 			// Only collapsed rows with a node id are saved, as id; entries. The root has an empty
 			// id and is skipped.
-			prffrm.Append("COLLAPSED=");
+			profile.Append("COLLAPSED=");
 			if (!m_TableView)
 			{
 				for (int i = 1; i < this.gridData.Rows.Count; i++)
@@ -1601,15 +1601,15 @@ namespace PWPROJECT3
 						string pid = this.gridData[i, CCOL_NODEID] as string;
 						if (!string.IsNullOrEmpty(pid))
 						{
-							prffrm.Append(pid);
-							prffrm.Append(";");
+							profile.Append(pid);
+							profile.Append(";");
 						}
 					}
 				}
 			}
-			prffrm.Append("\n");
+			profile.Append("\n");
 			PWDebug.TraceOut(null);
-			return prffrm.ToString();
+			return profile.ToString();
 		}
 
 		#region "Included Imports for IQuaneVelDescriptor"
@@ -1671,52 +1671,52 @@ namespace PWPROJECT3
 					this.m_ColName[i] = this.gridData.Cols[i].Name;
 				}
 
-				string prffrm = (string)clsRegistry.GetRegValue(Registry.CurrentUser, Consts.CREGPATH_CURRENTUSER,
+				string regvalue = (string)clsRegistry.GetRegValue(Registry.CurrentUser, Consts.CREGPATH_CURRENTUSER,
 					Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLWIDTH, "");
 
 				// A user layout whose first column is not TAG is dropped in favour of the
 				// machine-wide default. TAG must stay at position 0 because the tree is drawn in
 				// column 0.
-				if (prffrm != "")
+				if (regvalue != "")
 				{
-					string tmpstr = prffrm;
+					string tmpstr = regvalue;
 					string str = "";
 					string colstr = clsStringUtil.NextString(ref tmpstr, "|", ref str, true);
 					if (colstr != CCOL_TAG)
 					{
-						prffrm = "";
+						regvalue = "";
 					}
 				}
-				if (prffrm == "")
+				if (regvalue == "")
 				{
-					prffrm = (string)clsRegistry.GetRegValue(Registry.LocalMachine, Consts.CREGPATH_HKEYLOCALMACHINE, 
+					regvalue = (string)clsRegistry.GetRegValue(Registry.LocalMachine, Consts.CREGPATH_HKEYLOCALMACHINE, 
 						Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLWIDTH, "");
 				}
 
-				this.SetGridLayout(prffrm);
+				this.SetGridLayout(regvalue);
 
-				prffrm = (string)clsRegistry.GetRegValue(Registry.CurrentUser, Consts.CREGPATH_CURRENTUSER,
+				regvalue = (string)clsRegistry.GetRegValue(Registry.CurrentUser, Consts.CREGPATH_CURRENTUSER,
 					Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLSORT, "");
-				if (prffrm == "")
+				if (regvalue == "")
 				{
-					prffrm = (string)clsRegistry.GetRegValue(Registry.LocalMachine, Consts.CREGPATH_HKEYLOCALMACHINE,
+					regvalue = (string)clsRegistry.GetRegValue(Registry.LocalMachine, Consts.CREGPATH_HKEYLOCALMACHINE,
 					 	Consts.CCLASSID_ADDIN, Consts.CREGPROJECTVIEW_COLSORT, "");
 				}
-				if (prffrm != "")
+				if (regvalue != "")
 				{
 					string str = "";
 					string ord = "";
 
 					try
 					{
-						this.m_SortColumnName = clsStringUtil.NextString(ref prffrm, ";", ref str, true);
+						this.m_SortColumnName = clsStringUtil.NextString(ref regvalue, ";", ref str, true);
 					}
 					catch
 					{
 					}
 					try
 					{
-						this.m_SortOrder = (SortFlags)System.Convert.ToInt32(clsStringUtil.NextString(ref prffrm, ";", ref ord, true), 10);
+						this.m_SortOrder = (SortFlags)System.Convert.ToInt32(clsStringUtil.NextString(ref regvalue, ";", ref ord, true), 10);
 					}
 					catch
 					{
