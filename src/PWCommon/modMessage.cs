@@ -14,8 +14,7 @@ namespace PWCommon
         /// </summary>
         public static string GetMessage(clsLanguage mlanguage, int id)
         {
-            string str = "";
-            str = mlanguage.GetString("Errors", id.ToString(), "");
+            string str = mlanguage.GetString("Errors", id.ToString(), "");
             if (str == "")
             {
                 if (id == MSG_REMOVE_NODE)

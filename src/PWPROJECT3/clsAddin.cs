@@ -153,10 +153,9 @@ namespace PWPROJECT3
             {
                 lock (this.m_LockObject)
                 {
-                    ctrlProjectView prj = this.m_ProjectView;
-                    if (prj != null)
+                    if (this.m_ProjectView != null)
                     {
-                        this.m_ProfileInfoDataStream = prj.GetProfileInformation();
+                        this.m_ProfileInfoDataStream = this.m_ProjectView.GetProfileInformation();
                     }
                     str = this.m_ProfileInfoDataStream;
                 }
@@ -288,8 +287,7 @@ namespace PWPROJECT3
             Exception exception = null;
             try
             {
-                string key = "";
-                key = "clsAddin";
+                string key = "clsAddin";
                 // The display name is re-read after each language change, with "Project view" as
                 // the default text.
                 this.m_MainLanguage.SetLanguageLcid(parameter.Result1, false);
@@ -317,7 +315,6 @@ namespace PWPROJECT3
             ActionParameterResult2<QuaneVelEnumUserinterfaceType, string> parameter = (ActionParameterResult2<QuaneVelEnumUserinterfaceType, string>) state;
             AsyncResult<string> asyncResult = (AsyncResult<string>) parameter.AsyncResult;
             QuaneVelEnumUserinterfaceType typ = parameter.Result1;
-            string str2 = parameter.Result2;
             Exception exception = null;
             string str = "";
             try

@@ -871,11 +871,8 @@ namespace PWPROJECT3
 			}
 			else
 			{
-				ReadOnlyCollection<QuaneVelProtocol> rprot = null;
-				ReadOnlyCollection<QuaneVelProtocol> sprot = null;
-
-				rprot = catalognod.RequiredProtocols;
-				sprot = parentnod.CatalogueObject.SupportedProtocols;
+				ReadOnlyCollection<QuaneVelProtocol> rprot = catalognod.RequiredProtocols;
+				ReadOnlyCollection<QuaneVelProtocol> sprot = parentnod.CatalogueObject.SupportedProtocols;
 
 				for (int j = 0; j < sprot.Count; j++)
 				{
@@ -1309,9 +1306,8 @@ namespace PWPROJECT3
 			lock(this.m_LockObject)
 			{
 				/* prejudge new row */
-				string pnodeid;
+				string pnodeid = node.Id;
 
-				pnodeid = node.Id;
 				foreach (Row rw in this.gridData.Rows)
 				{
 					if (rw[CCOL_NODEID] != null && rw[CCOL_NODEID].ToString() == pnodeid)
@@ -1324,8 +1320,6 @@ namespace PWPROJECT3
 					int index = 0;
 					IQuaneVelProjectNode pnode = null;
 
-					row = 1;
-					pnode = null;
 					// Walks up the first-parent chain until it reaches a visible ancestor. Hidden
 					// ancestors have no row, so the new row hangs under the nearest one that does.
 					// With no visible ancestor, the node goes under the root row (tree) or after
@@ -2241,9 +2235,8 @@ namespace PWPROJECT3
 				for (int i = 1; i < this.gridData.Rows.Count; i++)
 				{
 					// After sorting the table, the host PC root row, if present, is moved to the
-					// bottom. The row's type cell is compared as an int so the boxed enum value is
-					// read directly.
-					if ((int) (NODETYPE) this.gridData[i, CCOL_TYPE]== (int) NODETYPE.EMPTYROOT)
+					// bottom.
+					if ((NODETYPE) this.gridData[i, CCOL_TYPE] == NODETYPE.EMPTYROOT)
 					{
 						this.gridData.Rows[i].Move(this.gridData.Rows.Count - 1);
 						break;
@@ -2803,10 +2796,8 @@ namespace PWPROJECT3
 			PWDebug.TraceIn();
 
 			MenuItem mnItem = (MenuItem)sender;
-			string colname = "";
-			
 			// Menu item index equals the CCOL_ID_ value because items were inserted at position i.
-			colname = this.GetColnameFromIndex(mnItem.Index);
+			string colname = this.GetColnameFromIndex(mnItem.Index);
 			if (colname != "")
 			{
 				this.gridData.Cols[colname].Visible = !this.gridData.Cols[colname].Visible;
