@@ -39,7 +39,6 @@ namespace PWHost
 
         // When set, answers message boxes instead of showing them (for tests).
         public Func<string, QuaneVelEnumMessageReturn> MessageAnswer { get; set; }
-        public string LastMessage { get; private set; }
         public ContextMenu DeviceMenu { get; private set; }
 
         public ReadOnlyCollection<IQuaneVelWindow> WindowCollection => m_Windows.ToList<IQuaneVelWindow>().AsReadOnly();
@@ -126,7 +125,6 @@ namespace PWHost
         {
             return clsAsync.Run(() =>
             {
-                LastMessage = text;
                 if (MessageAnswer != null)
                 {
                     return MessageAnswer(text);

@@ -65,11 +65,9 @@ namespace PWUtil5
         public ActionParameter(IAsyncResult asyncResult, string id)
         {
             this.AsyncResult = asyncResult;
-            this.Id = id;
         }
 
         public IAsyncResult AsyncResult { get; private set; }
-        public string Id { get; private set; }
     }
 
     public class ActionParameterResult1<T> : ActionParameter
@@ -86,10 +84,7 @@ namespace PWUtil5
     {
         public ActionParameterResult2(IAsyncResult asyncResult, string id, T1 result1, T2 result2) : base(asyncResult, id, result1)
         {
-            this.Result2 = result2;
         }
-
-        public T2 Result2 { get; private set; }
     }
 
     public static class AsyncResultFactory
